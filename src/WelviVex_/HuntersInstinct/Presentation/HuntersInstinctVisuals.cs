@@ -1,0 +1,40 @@
+using System;
+namespace HuntersInstinct
+{
+    public static class HuntersInstinctVisuals
+    {
+        public static float PulseProgress(float time, int targetId)
+        {
+            uint _unsignedTargetId = unchecked((uint)targetId);
+            int _phase = (int)(_unsignedTargetId % 997u);
+            double _cadence = time / 1.0 + _phase / 997.0;
+            return (float)(_cadence - Math.Floor(_cadence));
+        }
+        public static float PulseScale(float progress)
+        {
+            return 1f - 0.45f * progress;
+        }
+        public static float PulseOpacity(float progress)
+        {
+            if (progress <= 0f || progress >= 1f)
+                return 0f;
+            double _sine = Math.Sin(Math.PI * progress);
+            return (float)(0.42 * _sine * _sine);
+        }
+        public static float PulseRingAlpha(float x, float y)
+        {
+            double _r = Math.Sqrt((double)(x * x + y * y));
+            if (_r <= 0.55 || _r >= 1.0) return 0f;
+            double _edge = Math.Min(1.0, Math.Min((_r - 0.55) / 0.08, (1.0 - _r) / 0.08));
+            return (float)(Math.Exp(-Math.Pow((_r - 0.8) / 0.09, 2.0)) * _edge);
+        }
+        public static float AuraAlpha(float x, float y)
+        {
+            double r = Math.Sqrt(x * x + y * y);
+            if (r >= 1.0) return 0f;
+            double _edge = Math.Exp(-Math.Pow((r - 0.48) / 0.13, 2.0)) * 0.72;
+            double _mist = Math.Exp(-Math.Pow((r - 0.48) / 0.23, 2.0)) * 0.12;
+            return (float)Math.Max(0, Math.Min(1, (_edge + _mist) * Math.Min(1.0, (1.0 - r) * 6.0)));
+        }
+    }
+}
