@@ -539,7 +539,7 @@ namespace HuntersInstinct
             _configWatcher?.Dispose();
             _configWatcher = null;
             StopAllCoroutines();
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGUID);
             ClearSession();
             DisposeTrailResources();
             HuntersInstinctAssets.Dispose();
