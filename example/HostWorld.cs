@@ -33,6 +33,7 @@ namespace HuntersInstinct.Example
             var hud = new GameObject("Hud", typeof(Hud)).GetComponent<Hud>();
             hud.m_hoverName = new GameObject("HoverName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             hud.m_hoverName.font = new TMP_FontAsset { name = "Valheim-AveriaSerifLibre" };
+            new TMP_FontAsset { name = "Valheim-Norsebold" }.material = new Material(null) { name = "Valheim-Norsebold - Outline" };
             new GameObject("_GameMain", typeof(InventoryGui), typeof(Menu), typeof(Console));
             LocalPlayer = Spawn<Player>("Player", Vector3.zero, Character.Faction.Players, typeof(Skills));
             Player.m_localPlayer = LocalPlayer;

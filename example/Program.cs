@@ -1,8 +1,7 @@
-using System;
 using System.IO;
-using static System.Console;
 using System.Linq;
 using UnityEngine;
+using static System.Console;
 
 namespace HuntersInstinct.Example
 {
@@ -25,18 +24,21 @@ namespace HuntersInstinct.Example
                 });
                 Out.WriteLine($"-- {name} (t = {Time.time:F1} s)");
                 Out.WriteLine($"   focus: {world.FocusProgress()?.ToString("P0") ?? "not drawn"}, stamina: {world.LocalPlayer.GetStamina():F1}, " +
-                                  $"label: {world.FocusLabel()?.text ?? "hidden"}");
+                              $"label: {world.FocusLabel()?.text ?? "hidden"}");
                 foreach (var aura in world.Auras()) Out.WriteLine($"   aura on {aura.Target.gameObject.name} at {aura.Rect} {aura.Color}");
                 var prints = world.Footprints();
+                var colour = new MaterialPropertyBlock();
+                prints.LastOrDefault()?.GetPropertyBlock(colour);
                 Out.WriteLine($"   footprints: {prints.Count}" + (prints.Count > 0
-                    ? $", from {prints.First().transform.position} to {prints.Last().transform.position}" : ""));
+                    ? $", from {prints.First().transform.position} to {prints.Last().transform.position}, " +
+                      $"{prints.Last().GetComponent<MeshFilter>().sharedMesh.name} {colour.GetColor(Shader.PropertyToID("_Color"))}" : ""));
                 Out.WriteLine($"   Tracking level: {world.TrackingLevel}");
             }
             Phase("holding LeftAlt", true, 2f);
             Phase("still holding: localization completes", true, 2.5f);
             Phase("tracking, the player walks after the boar", true, 2f, 1.5f);
             Phase("released", false, 3f);
-            Phase("marks faded", false, 4f);
+            Phase("auras faded; the boar, still in range, leaves prints", false, 4f);
             UnityEngine.Object.Destroy(world.Plugin);
             Out.WriteLine("Plug-in destroyed");
         }

@@ -60,7 +60,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Resize(width, height);
         public static Texture2D whiteTexture => _white ? _white : _white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
 
         /// <summary>Nothing to upload: the stand-in has no graphics device.</summary>
@@ -86,8 +85,7 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public sealed class Shader : Object

@@ -22,7 +22,7 @@ public class ZNetView : MonoBehaviour
 
 public class Character : MonoBehaviour
 {
-    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead }
+    public enum Faction { Players, AnimalsVeg, ForestMonsters }
 
     private static readonly List<Character> Characters = new List<Character>();
     public ZNetView m_nview;
@@ -68,10 +68,7 @@ public class Player : Character
     public SEMan GetSEMan() => _seman;
 }
 
-public class StatusEffect
-{
-    public string m_name;
-}
+public class StatusEffect { }
 
 public class SE_Stats : StatusEffect
 {
@@ -97,7 +94,7 @@ public class AnimalAI : BaseAI { }
 
 public class Skills : MonoBehaviour
 {
-    public enum SkillType { None = 0, Swords = 1, Bows = 8, Jump = 100, Sneak = 101, Run = 102, Swim = 103 }
+    public enum SkillType { None = 0, Swords = 1, Bows = 8, Sneak = 101, Run = 102 }
 
     public class SkillDef
     {
