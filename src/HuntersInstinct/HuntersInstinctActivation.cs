@@ -28,15 +28,14 @@ namespace HuntersInstinct
             if (_releaseRequired || dt <= 0f)
                 return default;
 
-            float _rate = Math.Max(0f, rate);
-            float _cost = _rate * dt;
-            float _chargedCost = _cost * Math.Max(0f, worldMultiplier);
-            if (_chargedCost > 0f && available < _chargedCost)
+            float cost = Math.Max(0f, rate) * dt;
+            float chargedCost = cost * Math.Max(0f, worldMultiplier);
+            if (chargedCost > 0f && available < chargedCost)
             {
                 _releaseRequired = true;
                 return default;
             }
-            return new Result { Active = true, StaminaCost = _chargedCost > 0f ? _cost : 0f };
+            return new Result { Active = true, StaminaCost = chargedCost > 0f ? cost : 0f };
         }
 
         public void Reset() => _releaseRequired = false;

@@ -11,9 +11,9 @@ namespace HuntersInstinct
 
         internal bool Tick(float now, float dt, float fadeIn, float fadeOut)
         {
-            bool _active = now < _expiresAt;
-            Phase = HuntersInstinctRules.StepFade(Phase, _active, dt, fadeIn, fadeOut);
-            return _active || Phase > 0f;
+            bool active = now < _expiresAt;
+            Phase = HuntersInstinctRules.StepFade(Phase, active, dt, fadeIn, fadeOut);
+            return active || Phase > 0f;
         }
     }
 }

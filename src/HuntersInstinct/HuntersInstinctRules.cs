@@ -62,13 +62,13 @@ namespace HuntersInstinct
                     return GetFootprintStyle(prefab);
             }
         }
-        public static bool CanTrackCreature(bool excluded, bool tamed, bool _trackTamed)
+        public static bool CanTrackCreature(bool excluded, bool tamed, bool trackTamed)
         {
-            return !excluded && (!tamed || _trackTamed);
+            return !excluded && (!tamed || trackTamed);
         }
-        public static bool CanRewardCreature(bool excluded, bool tamed, bool _trackTamed, bool _tamedExperience)
+        public static bool CanRewardCreature(bool excluded, bool tamed, bool trackTamed, bool tamedExperience)
         {
-            return CanTrackCreature(excluded, tamed, _trackTamed) && (!tamed || _tamedExperience);
+            return CanTrackCreature(excluded, tamed, trackTamed) && (!tamed || tamedExperience);
         }
         public static float PostureMultiplier(bool crouching, bool running, float crouch, float walk, float run,
             bool featherFalling = false, float featherFall = 4f)
@@ -77,8 +77,8 @@ namespace HuntersInstinct
         }
         public static float AuraDistanceScale(float distance, float range)
         {
-            float _normalized = Math.Max(0f, Math.Min(1f, distance / Math.Max(1f, range)));
-            return 1f - 0.5f * _normalized;
+            float normalized = Math.Max(0f, Math.Min(1f, distance / Math.Max(1f, range)));
+            return 1f - 0.5f * normalized;
         }
         public static Kind Classify(bool valid, bool animalAI, bool enemy)
         {
@@ -111,21 +111,21 @@ namespace HuntersInstinct
         }
         public static float Opacity(float age, float lifetime, float visibility)
         {
-            float _remaining = Math.Max(0f, Math.Min(1f, 1f - age / Math.Max(0.1f, lifetime)));
-            return _remaining * _remaining * Math.Max(0f, Math.Min(1f, visibility));
+            float remaining = Math.Max(0f, Math.Min(1f, 1f - age / Math.Max(0.1f, lifetime)));
+            return remaining * remaining * Math.Max(0f, Math.Min(1f, visibility));
         }
         public static float StaminaRate(float level, float initial, float final)
         {
-            float _high = Math.Max(0f, initial);
-            float _low = Math.Min(_high, Math.Max(0f, final));
-            float _normalized = Math.Max(0f, Math.Min(100f, level)) / 100f;
-            return _high + (_low - _high) * _normalized;
+            float high = Math.Max(0f, initial);
+            float low = Math.Min(high, Math.Max(0f, final));
+            float normalized = Math.Max(0f, Math.Min(100f, level)) / 100f;
+            return high + (low - high) * normalized;
         }
         public static float StepFade(float current, bool active, float dt, float fadeIn, float fadeOut)
         {
             current = Math.Max(0f, Math.Min(1f, current));
-            float _step = Math.Max(0f, dt) / Math.Max(0.05f, active ? fadeIn : fadeOut);
-            return active ? Math.Min(1f, current + _step) : Math.Max(0f, current - _step);
+            float step = Math.Max(0f, dt) / Math.Max(0.05f, active ? fadeIn : fadeOut);
+            return active ? Math.Min(1f, current + step) : Math.Max(0f, current - step);
         }
         public static float SmoothFade(float phase)
         {

@@ -6,14 +6,14 @@ namespace HuntersInstinct
         private bool _wasFleeing;
         internal bool Update(float now, float duration, bool detected, bool fleeing, bool withinRange = false)
         {
-            bool _active = now < _expiresAt;
-            if (detected || (_active && (withinRange || (fleeing && !_wasFleeing))))
+            bool active = now < _expiresAt;
+            if (detected || (active && (withinRange || (fleeing && !_wasFleeing))))
             {
                 _expiresAt = now + duration;
-                _active = true;
+                active = true;
             }
             _wasFleeing = fleeing;
-            return _active;
+            return active;
         }
     }
 }
