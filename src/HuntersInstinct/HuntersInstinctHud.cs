@@ -7,10 +7,10 @@ namespace HuntersInstinct
 {
     public sealed partial class HuntersInstinctPlugin
     {
-        private UnityEngine.Texture2D _auraTexture;
-        private UnityEngine.Texture2D _pulseTexture;
+        private Texture2D _auraTexture;
+        private Texture2D _pulseTexture;
         private string _cachedInstinctColor;
-        private UnityEngine.Color _parsedInstinctColor;
+        private Color _parsedInstinctColor;
         private float _nextExperience;
         private Vector3 _trainingOrigin;
         private const float MaximumPlayerTrackingRange = 100f;
@@ -26,7 +26,7 @@ namespace HuntersInstinct
 
             DrawFocusBar();
             if (_instinctTargets.Count == 0) return;
-            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            Camera camera = Camera.main;
             if (!camera) return;
             if (!_auraTexture) _auraTexture = MakeAuraTexture();
             if (!_pulseTexture) _pulseTexture = MakeAuraTexture(true);

@@ -9,7 +9,7 @@ namespace HuntersInstinct
         private bool InstinctActive => _trackingActive && (_instinctEnabled.Value || _playerTrackingEnabled.Value)
                                        && _activePlayer && !_activePlayer.IsDead();
 
-        private void SampleInstinctTargets(System.Collections.Generic.List<Character> characters)
+        private void SampleInstinctTargets(List<Character> characters)
         {
             if (!InstinctActive) return;
             Vector3 origin = _activePlayer.transform.position;
@@ -133,7 +133,7 @@ namespace HuntersInstinct
 
         private HuntersInstinctRules.Kind Classify(Character c)
         {
-            if (!c || c.IsDead() || c.IsPlayer() || !_activePlayer || HuntersInstinctRules.CanTrackCreature(IsExcluded(c.gameObject.name), c.IsTamed(), _trackTamed.Value) == false)
+            if (!c || c.IsDead() || c.IsPlayer() || !_activePlayer || !HuntersInstinctRules.CanTrackCreature(IsExcluded(c.gameObject.name), c.IsTamed(), _trackTamed.Value))
                 return HuntersInstinctRules.Kind.Ignore;
             BaseAI ai = c.GetBaseAI();
             return HuntersInstinctRules.Classify(ai, ai is AnimalAI, BaseAI.IsEnemy(c, _activePlayer));

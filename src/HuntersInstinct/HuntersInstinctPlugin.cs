@@ -14,7 +14,7 @@ using I18n = LocalizationManager.Localizer;
 
 namespace HuntersInstinct
 {
-    [BepInEx.BepInPlugin(ModGUID, ModName, ModVersion)]
+    [BepInPlugin(ModGUID, ModName, ModVersion)]
     public sealed partial class HuntersInstinctPlugin : BaseUnityPlugin
     {
         internal const string ModName = "Hunter's Instinct";

@@ -82,7 +82,7 @@ namespace HuntersInstinct
         }
         public static Kind Classify(bool valid, bool animalAI, bool enemy)
         {
-            return valid ? (animalAI || enemy == false ? Kind.Passive : Kind.Hostile) : Kind.Ignore;
+            return valid ? (animalAI || !enemy ? Kind.Passive : Kind.Hostile) : Kind.Ignore;
         }
         public static bool CanDetectWithInstinct(Kind kind, bool animalAI)
         {
@@ -135,8 +135,8 @@ namespace HuntersInstinct
 
         public static float FootprintOpacity(float age, float lifetime, float visibility, float fadeIn)
         {
-            return HuntersInstinctRules.Opacity(age, lifetime, visibility)
-                * HuntersInstinctRules.SmoothFade(age / Math.Max(0.05f, fadeIn));
+            return Opacity(age, lifetime, visibility)
+                * SmoothFade(age / Math.Max(0.05f, fadeIn));
         }
     }
 }

@@ -7,7 +7,7 @@ namespace HuntersInstinct
         {
             uint unsignedTargetId = unchecked((uint)targetId);
             int phase = (int)(unsignedTargetId % 997u);
-            double cadence = time / 1.0 + phase / 997.0;
+            double cadence = time + phase / 997.0;
             return (float)(cadence - Math.Floor(cadence));
         }
         public static float PulseScale(float progress)
@@ -23,7 +23,7 @@ namespace HuntersInstinct
         }
         public static float PulseRingAlpha(float x, float y)
         {
-            double r = Math.Sqrt((double)(x * x + y * y));
+            double r = Math.Sqrt(x * x + y * y);
             if (r <= 0.55 || r >= 1.0) return 0f;
             double edge = Math.Min(1.0, Math.Min((r - 0.55) / 0.08, (1.0 - r) / 0.08));
             return (float)(Math.Exp(-Math.Pow((r - 0.8) / 0.09, 2.0)) * edge);
