@@ -1,7 +1,4 @@
-using HarmonyLib;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace HuntersInstinct
 {

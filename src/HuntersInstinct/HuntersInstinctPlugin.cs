@@ -6,10 +6,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Debug = UnityEngine.Debug;
 using I18n = LocalizationManager.Localizer;
 
 namespace HuntersInstinct

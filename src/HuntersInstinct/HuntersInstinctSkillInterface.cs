@@ -1,7 +1,5 @@
-using HarmonyLib;
 using TMPro;
 using UnityEngine;
-using I18n = LocalizationManager.Localizer;
 
 namespace HuntersInstinct
 {
